@@ -6,8 +6,13 @@ cd "$(dirname "$0")"
 if ! command -v pg_ctlcluster >/dev/null; then
     apt-get update && apt-get install -y postgresql
 fi
-pg_lsclusters -h | while read -r versao cluster resto; do
-    pg_ctlcluster "$versao" "$cluster" status >/dev/null || pg_ctlcluster "$versao" "$cluster" start
+# The machine may still be starting or stopping a cluster: start them until localhost answers.
+for vez in $(seq 60); do
+    pg_isready -q -h localhost && break
+    pg_lsclusters -h | while read -r versao cluster resto; do
+        pg_ctlcluster "$versao" "$cluster" start >/dev/null || true
+    done
+    sleep 1
 done
 sql() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -tAc "$1"; }
 [ "$(sql "SELECT 1 FROM pg_roles WHERE rolname = 'logviaemail'")" = 1 ] || sql "CREATE ROLE logviaemail LOGIN PASSWORD 'logviaemail'"
