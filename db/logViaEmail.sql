@@ -17,7 +17,7 @@ INSERT INTO "TemplateEmail" VALUES
     (2, 'Resposta da aplicação', '<p>Aplicação: @Aplicacao</p><p>Método: @Metodo</p><p>@MensasgemErro</p>', '', '')
 ON CONFLICT DO NOTHING;
 
--- The SMTP settings point at the stand-in in stubs/SmtpStandIn.
+-- The SMTP settings point at the stand-in in stubs/ServidorSmtp.
 INSERT INTO "ParametrosConfig" VALUES
     ('CodigoTemplateEmailErro', '1'),
     ('CodigoTemplateEmailResposta', '2'),

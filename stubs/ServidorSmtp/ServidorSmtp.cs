@@ -2,10 +2,15 @@
 // SmtpServer package: it listens on localhost at the port it is given, offers STARTTLS with a
 // self-signed certificate made at start, requires AUTH and refuses every login but the one it was
 // started with, and saves each accepted message, whole, as an .eml file in the folder it is given.
+using System;
 using System.Buffers;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using System.Threading.Tasks;
 using SmtpServer;
 using SmtpServer.Authentication;
 using SmtpServer.ComponentModel;

@@ -1,5 +1,9 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using JALLENIX.DATAENTITIES;
 using MimeKit;
 using Xunit;
