@@ -45,11 +45,6 @@ namespace logViaEmail.Tests
             return stream.ToArray();
         }
 
-        private static void AlteraParametro(string Sql, string Valor)
-        {
-            Conexao.Consultar(Sql, "Valor", Valor);
-        }
-
         [Fact]
         public void EnviaLogErro_MontaOEmailDoTemplateDeErro()
         {
@@ -129,14 +124,15 @@ namespace logViaEmail.Tests
             Assert.Throws<Exception>(() => EnviaLog.EnviaLogErro("a@mail.example;", "Vendas", "Gravar", "falhou"));
 
             string Senha = EnviaLog.GetParametroValue("SMTPSenha");
-            AlteraParametro("UPDATE \"ParametrosConfig\" SET \"parametroValue\" = @Valor WHERE \"parametroKey\" = 'SMTPSenha'", "errada");
+            string Atualiza = "UPDATE \"ParametrosConfig\" SET \"parametroValue\" = @Valor WHERE \"parametroKey\" = 'SMTPSenha'";
+            Conexao.Consultar(Atualiza, "Valor", "errada");
             try
             {
                 Assert.Throws<Exception>(() => EnviaLog.EnviaLogErro("a@mail.example", "Vendas", "Gravar", "falhou"));
             }
             finally
             {
-                AlteraParametro("UPDATE \"ParametrosConfig\" SET \"parametroValue\" = @Valor WHERE \"parametroKey\" = 'SMTPSenha'", Senha);
+                Conexao.Consultar(Atualiza, "Valor", Senha);
             }
 
             Assert.Empty(Recebidas());
@@ -146,14 +142,14 @@ namespace logViaEmail.Tests
         public void Erros_SemCodigoDoTemplateUsaOAssuntoPadrao()
         {
             string Codigo = EnviaLog.GetParametroValue("CodigoTemplateEmailErro");
-            AlteraParametro("DELETE FROM \"ParametrosConfig\" WHERE \"parametroKey\" = 'CodigoTemplateEmailErro' AND \"parametroValue\" = @Valor", Codigo);
+            Conexao.Consultar("DELETE FROM \"ParametrosConfig\" WHERE \"parametroKey\" = 'CodigoTemplateEmailErro' AND \"parametroValue\" = @Valor", "Valor", Codigo);
             try
             {
                 EnviaLog.EnviaLogErro("a@mail.example", "Vendas", "Gravar", "falhou");
             }
             finally
             {
-                AlteraParametro("INSERT INTO \"ParametrosConfig\" VALUES ('CodigoTemplateEmailErro', @Valor)", Codigo);
+                Conexao.Consultar("INSERT INTO \"ParametrosConfig\" VALUES ('CodigoTemplateEmailErro', @Valor)", "Valor", Codigo);
             }
 
             MimeMessage mensagem = Recebidas().Single();
