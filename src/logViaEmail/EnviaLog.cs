@@ -19,9 +19,9 @@ namespace logViaEmail
             try
             {
                 MailMessage mail = new MailMessage();
-                string CaixaEmail = GetParametroValue("emailFROM").ToString();
-                string HostSMTP = GetParametroValue("SMTP").ToString();
-                string Porta = GetParametroValue("SMTPorta").ToString();
+                string CaixaEmail = GetParametroValue("emailFROM");
+                string HostSMTP = GetParametroValue("SMTP");
+                string Porta = GetParametroValue("SMTPorta");
                 string Body = string.Empty;
                 string Subject = string.Empty;
 
@@ -65,7 +65,7 @@ namespace logViaEmail
                 SmtpClient smtp = new SmtpClient(HostSMTP, int.Parse(Porta));
 
                 smtp.EnableSsl = true;
-                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario").ToString(), GetParametroValue("SMTPSenha").ToString());
+                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario"), GetParametroValue("SMTPSenha"));
 
                 smtp.Send(mail);
 
@@ -83,9 +83,9 @@ namespace logViaEmail
             try
             {
                 MailMessage mail = new MailMessage();
-                string CaixaEmail = GetParametroValue("emailFROM").ToString();
-                string HostSMTP = GetParametroValue("SMTP").ToString();
-                string Porta = GetParametroValue("SMTPorta").ToString();
+                string CaixaEmail = GetParametroValue("emailFROM");
+                string HostSMTP = GetParametroValue("SMTP");
+                string Porta = GetParametroValue("SMTPorta");
                 string Body = string.Empty;
                 string Subject = string.Empty;
 
@@ -129,7 +129,7 @@ namespace logViaEmail
                 SmtpClient smtp = new SmtpClient(HostSMTP, int.Parse(Porta));
 
                 smtp.EnableSsl = true;
-                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario").ToString(), GetParametroValue("SMTPSenha").ToString());
+                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario"), GetParametroValue("SMTPSenha"));
 
                 smtp.Send(mail);
 
@@ -147,9 +147,9 @@ namespace logViaEmail
             try
             {
                 MailMessage mail = new MailMessage();
-                string CaixaEmail = GetParametroValue("emailFROM").ToString();
-                string HostSMTP = GetParametroValue("SMTP").ToString();
-                string Porta = GetParametroValue("SMTPorta").ToString();
+                string CaixaEmail = GetParametroValue("emailFROM");
+                string HostSMTP = GetParametroValue("SMTP");
+                string Porta = GetParametroValue("SMTPorta");
                 string Body = string.Empty;
                 string Subject = string.Empty;
 
@@ -203,7 +203,7 @@ namespace logViaEmail
                 SmtpClient smtp = new SmtpClient(HostSMTP, int.Parse(Porta));
 
                 smtp.EnableSsl = true;
-                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario").ToString(), GetParametroValue("SMTPSenha").ToString());
+                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario"), GetParametroValue("SMTPSenha"));
 
                 smtp.Send(mail);
 
@@ -221,9 +221,9 @@ namespace logViaEmail
             try
             {
                 MailMessage mail = new MailMessage();
-                string CaixaEmail = GetParametroValue("emailFROM").ToString();
-                string HostSMTP = GetParametroValue("SMTP").ToString();
-                string Porta = GetParametroValue("SMTPorta").ToString();
+                string CaixaEmail = GetParametroValue("emailFROM");
+                string HostSMTP = GetParametroValue("SMTP");
+                string Porta = GetParametroValue("SMTPorta");
                 string Body = string.Empty;
                 string Subject = string.Empty;
 
@@ -277,7 +277,7 @@ namespace logViaEmail
                 SmtpClient smtp = new SmtpClient(HostSMTP, int.Parse(Porta));
 
                 smtp.EnableSsl = true;
-                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario").ToString(), GetParametroValue("SMTPSenha").ToString());
+                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario"), GetParametroValue("SMTPSenha"));
 
                 smtp.Send(mail);
 
@@ -295,9 +295,9 @@ namespace logViaEmail
             try
             {
                 MailMessage mail = new MailMessage();
-                string CaixaEmail = GetParametroValue("emailFROM").ToString();
-                string HostSMTP = GetParametroValue("SMTP").ToString();
-                string Porta = GetParametroValue("SMTPorta").ToString();
+                string CaixaEmail = GetParametroValue("emailFROM");
+                string HostSMTP = GetParametroValue("SMTP");
+                string Porta = GetParametroValue("SMTPorta");
                 string Body = string.Empty;
                 string Subject = string.Empty;
 
@@ -341,7 +341,7 @@ namespace logViaEmail
                 SmtpClient smtp = new SmtpClient(HostSMTP, int.Parse(Porta));
 
                 smtp.EnableSsl = true;
-                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario").ToString(), GetParametroValue("SMTPSenha").ToString());
+                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario"), GetParametroValue("SMTPSenha"));
 
                 smtp.Send(mail);
 
@@ -359,9 +359,9 @@ namespace logViaEmail
             try
             {
                 MailMessage mail = new MailMessage();
-                string CaixaEmail = GetParametroValue("emailFROM").ToString();
-                string HostSMTP = GetParametroValue("SMTP").ToString();
-                string Porta = GetParametroValue("SMTPorta").ToString();
+                string CaixaEmail = GetParametroValue("emailFROM");
+                string HostSMTP = GetParametroValue("SMTP");
+                string Porta = GetParametroValue("SMTPorta");
                 string Body = string.Empty;
                 string Subject = string.Empty;
 
@@ -410,7 +410,7 @@ namespace logViaEmail
                 SmtpClient smtp = new SmtpClient(HostSMTP, int.Parse(Porta));
 
                 smtp.EnableSsl = true;
-                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario").ToString(), GetParametroValue("SMTPSenha").ToString());
+                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario"), GetParametroValue("SMTPSenha"));
 
                 smtp.Send(mail);
 
@@ -428,9 +428,9 @@ namespace logViaEmail
             try
             {
                 MailMessage mail = new MailMessage();
-                string CaixaEmail = GetParametroValue("emailFROM").ToString();
-                string HostSMTP = GetParametroValue("SMTP").ToString();
-                string Porta = GetParametroValue("SMTPorta").ToString();
+                string CaixaEmail = GetParametroValue("emailFROM");
+                string HostSMTP = GetParametroValue("SMTP");
+                string Porta = GetParametroValue("SMTPorta");
                 string Body = string.Empty;
                 string Subject = string.Empty;
                 Emails += ";log.monitor@mail.example";
@@ -489,7 +489,7 @@ namespace logViaEmail
                 SmtpClient smtp = new SmtpClient(HostSMTP, int.Parse(Porta));
 
                 smtp.EnableSsl = true;
-                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario").ToString(), GetParametroValue("SMTPSenha").ToString());
+                smtp.Credentials = new NetworkCredential(GetParametroValue("SMTPUsuario"), GetParametroValue("SMTPSenha"));
 
                 smtp.Send(mail);
 
