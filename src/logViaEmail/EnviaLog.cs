@@ -56,7 +56,7 @@ namespace logViaEmail
                 Body = Body.Replace("@MensasgemErro", MensagemErro.Message + " - " + MensagemErro.StackTrace);
 
 
-                mail.From = new System.Net.Mail.MailAddress(CaixaEmail, "Valdazo");
+                mail.From = new MailAddress(CaixaEmail, "Valdazo");
                 mail.Subject = (!string.IsNullOrEmpty(Subject) ? Subject : "Erro na aplicação ");
                 mail.Body = Body;
                
@@ -120,7 +120,7 @@ namespace logViaEmail
                 Body = Body.Replace("@MensasgemErro", MensagemErro);
 
 
-                mail.From = new System.Net.Mail.MailAddress(CaixaEmail, "Valdazo");
+                mail.From = new MailAddress(CaixaEmail, "Valdazo");
                 mail.Subject = (!string.IsNullOrEmpty(Subject) ? Subject : "Erro na aplicação ");
                 mail.Body = Body;
 
@@ -194,7 +194,7 @@ namespace logViaEmail
                 Body = Body.Replace("@MensasgemErro", MensagemErro.Message + " - " + MensagemErro.StackTrace);
 
 
-                mail.From = new System.Net.Mail.MailAddress(CaixaEmail, "Valdazo");
+                mail.From = new MailAddress(CaixaEmail, "Valdazo");
                 mail.Subject = (!string.IsNullOrEmpty(Subject) ? Subject : "Erro na aplicação ");
                 mail.Body = Body;
 
@@ -268,7 +268,7 @@ namespace logViaEmail
                 Body = Body.Replace("@MensasgemErro", MensagemErro);
 
 
-                mail.From = new System.Net.Mail.MailAddress(CaixaEmail, "Valdazo");
+                mail.From = new MailAddress(CaixaEmail, "Valdazo");
                 mail.Subject = (!string.IsNullOrEmpty(Subject) ? Subject : "Erro na aplicação ");
                 mail.Body = Body;
 
@@ -332,7 +332,7 @@ namespace logViaEmail
                 Body = Body.Replace("@MensasgemErro", Mensagem);
 
 
-                mail.From = new System.Net.Mail.MailAddress(CaixaEmail, "Valdazo");
+                mail.From = new MailAddress(CaixaEmail, "Valdazo");
                 mail.Subject = (!string.IsNullOrEmpty(Subject) ? Subject : "Aplicação ");
                 mail.Body = Body;
 
@@ -399,7 +399,7 @@ namespace logViaEmail
 
                 Attachment attachment = new Attachment(stream, "Pedidos.xlsx");
 
-                mail.From = new System.Net.Mail.MailAddress(CaixaEmail, "Valdazo");
+                mail.From = new MailAddress(CaixaEmail, "Valdazo");
                 mail.Subject = (!string.IsNullOrEmpty(Subject) ? Subject : "Aplicação ");
                 mail.Body = Body;
 
@@ -478,7 +478,7 @@ namespace logViaEmail
                 Body = Body.Replace("@MensasgemErro", MensagemErro.Message + " - " + MensagemErro.StackTrace);
 
 
-                mail.From = new System.Net.Mail.MailAddress(CaixaEmail, "Valdazo");
+                mail.From = new MailAddress(CaixaEmail, "Valdazo");
                 mail.Subject = (!string.IsNullOrEmpty(Subject) ? Subject : "Erro na aplicação ");
                 mail.Body = Body;
 
